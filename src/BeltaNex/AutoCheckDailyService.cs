@@ -624,10 +624,8 @@ namespace BeltaNex
                 {
                     string dayPath = Path.Combine(task.taskContent, DateTime.Now.ToString("yyyyMMdd"));
                     // Only the "Day" layout is prefixed with TPBaseSysConfig.BaseDirectory. When
-                    // taskContent is an absolute path, Path.Combine has already dropped any
-                    // relative prefix, but this string concatenation still puts the base folder in
-                    // front of it.
-                    string dayAbsPath = TPBaseSysConfig.BaseDirectory + "\\" + dayPath;
+                    // taskContent is an absolute path, Path.Combine keeps it as it is.
+                    string dayAbsPath = Path.Combine(TPBaseSysConfig.BaseDirectory, dayPath);
 
                     paths.Add(dayAbsPath);
                 }
