@@ -275,13 +275,16 @@ namespace BeltaNex
                 {
                     try
                     {
+                        // The wait below ends at the start of a minute counted from the minute this
+                        // pass began, so the time a pass takes does not delay the later passes.
+                        DateTime passMinute = new DateTime(DateTime.UtcNow.Ticks / TimeSpan.TicksPerMinute * TimeSpan.TicksPerMinute);
                         //每次检查,如果到达检查时间则运行之
                         this.CheckTaskList();
                         
                         //每次检查时间间隔
                         for(int i = 0; i< Convert.ToInt32(checkInterval); i++)
                         {
-                            Thread.Sleep(60000);
+                            Thread.Sleep(Math.Max(0, (int)Math.Ceiling((passMinute.AddMinutes(i + 1) - DateTime.UtcNow).TotalMilliseconds)));
                             tpLog.WriteLogWarning(this, szMethodName, "the time is not checking time");
                         }
 
@@ -463,6 +466,10 @@ namespace BeltaNex
                 if(service != null)
                 {
                     tpLog.WriteLogWarning(this, szMethodName, string.Format("CheckService Info -- ServiceName:{0} , ServiceStatus:{1}", service.ServiceName, service.Status));
+                }
+                foreach(ServiceController srv in srvs)
+                {
+                    srv.Dispose();
                 }
 
             }
@@ -1593,12 +1600,12 @@ namespace BeltaNex
 
             try
             {
-                SmtpClient client = new SmtpClient(EmailHost, EmailPort);
+                using SmtpClient client = new SmtpClient(EmailHost, EmailPort);
                 // The mail goes out with plain SMTP, without SSL and without credentials.
                 client.EnableSsl = false;
                 client.DeliveryMethod = SmtpDeliveryMethod.Network;    //邮件发送方式
 
-                MailMessage maillMessage = new MailMessage();
+                using MailMessage maillMessage = new MailMessage();
                 maillMessage.From = new MailAddress(EmailuserAddress);
                 for(int i = 0; i < EmailTo.Length; i++)
                 {
@@ -1675,9 +1682,10 @@ namespace BeltaNex
             WebServiceConfigAttributes retWSAttr = new WebServiceConfigAttributes();
             try
             {
+                using(OleDbConnection myConnection = (OleDbConnection)TPDB.GetConnectionToGlobalTPDB(false))
                 using(OleDbCommand myCommand = new OleDbCommand())
                 {
-                    myCommand.Connection = (OleDbConnection)TPDB.GetConnectionToGlobalTPDB(false);
+                    myCommand.Connection = myConnection;
                     myCommand.Connection.Open();
 
                     // Only the store id, an integer, is formatted into the SQL text. The service
@@ -1688,7 +1696,7 @@ namespace BeltaNex
                                                             "AND szWSName = ? " +
                                                             "AND bActive = -1", CurrentRetailStoreID);
                     myCommand.Parameters.AddWithValue("@szWSName", szWSName ?? string.Empty);
-                    OleDbDataReader myReader = myCommand.ExecuteReader();
+                    using OleDbDataReader myReader = myCommand.ExecuteReader();
 
                     while(myReader.Read())
                     {

@@ -108,7 +108,7 @@ namespace System.Data.OleDb
         }
     }
 
-    public class OleDbDataReader
+    public class OleDbDataReader : IDisposable
     {
         private OdbcDataReader reader;
 
@@ -128,6 +128,11 @@ namespace System.Data.OleDb
             {
                 return reader[szName];
             }
+        }
+
+        public void Dispose()
+        {
+            reader.Dispose();
         }
     }
 

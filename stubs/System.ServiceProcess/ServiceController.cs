@@ -12,7 +12,7 @@ namespace System.ServiceProcess
         Running = 4
     }
 
-    public class ServiceController
+    public class ServiceController : IDisposable
     {
         private string szScriptPath;
         private ServiceControllerStatus? status;
@@ -62,6 +62,13 @@ namespace System.ServiceProcess
                 }
                 return status.Value;
             }
+        }
+
+        /// <summary>
+        /// Holds no handle: the status script has ended by the time Status returns.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }

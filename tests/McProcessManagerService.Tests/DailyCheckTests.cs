@@ -28,6 +28,30 @@ public class DailyCheckTests
     }
 
     [Fact]
+    public void APassThatRunsIntoTheNextMinuteStillRunsThatMinutesTasks()
+    {
+        using var run = new ServiceRun();
+        var initd = Directory.CreateDirectory(Path.Combine(run.Dir, "init.d")).FullName;
+        var script = Path.Combine(initd, "tpslow");
+        File.WriteAllText(script, "#!/bin/sh\nsleep 21\n");
+        File.SetUnixFileMode(script, (UnixFileMode)0b111_101_101);
+        run.Environment["TP_INITD_DIR"] = initd;
+        // The first pass starts late in its minute, and its slow service check ends in the next
+        // one, after the task of the next minute has been passed over.
+        while (DateTime.Now.Second < 40 || DateTime.Now.Second > 50)
+        {
+            Thread.Sleep(200);
+        }
+        var start = DateTime.Now;
+
+        var log = run.Start(2,
+            ServiceRun.Task(start.AddMinutes(1).ToString("HHmm"), "01", "TERMINAL_CHECKDB", "next minute", "select 1"),
+            ServiceRun.Task(start.ToString("HHmm"), "02", "TERMINAL_CHECKSERVICE", "slow", "tpslow"));
+
+        Assert.Equal("1", ServiceRun.Result(log, "next minute"));
+    }
+
+    [Fact]
     public void ServiceCheckReadsTheStatusOfTheInitScript()
     {
         using var run = new ServiceRun();

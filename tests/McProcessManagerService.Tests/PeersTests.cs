@@ -36,6 +36,9 @@ public class PeersTests
         Assert.Equal(new[] { "101", "101" }, Field("storeInfo"));
         Assert.Equal(new[] { "dev02", "dev03" }, Field("type"));
         Assert.All(Field("checkDate"), date => Assert.Matches("^\\d{4}-\\d\\d-\\d\\d \\d\\d:\\d\\d:\\d\\d$", date));
+        // Each upload reads WebServiceConfig on a connection of its own and closes it again.
+        run.Process.WaitFor(text => text.Contains("CheckProcess End."));
+        Assert.DoesNotContain(Directory.GetFiles($"/proc/{run.Process.Id}/fd"), fd => new FileInfo(fd).LinkTarget?.EndsWith("TPAdmin.db") == true);
     }
 
     [Fact]

@@ -12,6 +12,8 @@ public sealed class LoggedProcess : IDisposable
     readonly StringBuilder log = new();
     readonly Process process;
 
+    public int Id => process.Id;
+
     public LoggedProcess(string workingDirectory, IDictionary<string, string> environment, string program, params string[] args)
     {
         var info = new ProcessStartInfo("dotnet") { WorkingDirectory = workingDirectory, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8 };
