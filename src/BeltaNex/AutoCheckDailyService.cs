@@ -183,8 +183,8 @@ namespace BeltaNex
 
                 }
                 //到config文件中读取所有配置的任务节点
-                XmlNodeList xmlChecList = tpAppConfig.GetNodeList("TaskList/Task", tpAppConfig.MyXmlRootNode);
-                foreach(XmlNode node in xmlChecList)
+                XmlNodeList xmlCheckList = tpAppConfig.GetNodeList("TaskList/Task", tpAppConfig.MyXmlRootNode);
+                foreach(XmlNode node in xmlCheckList)
                 {
                     ALNOTECCheckTask task = new ALNOTECCheckTask();
                     XmlNode xmln_checktime = node.SelectSingleNode("time");
@@ -193,10 +193,10 @@ namespace BeltaNex
                         task.checkTime = xmln_checktime.InnerText;
                     }
 
-                    XmlNode xmln_uuid = node.SelectSingleNode("id");
-                    if (xmln_uuid != null)
+                    XmlNode xmln_id = node.SelectSingleNode("id");
+                    if (xmln_id != null)
                     {
-                        task.taskID = xmln_uuid.InnerText;
+                        task.taskID = xmln_id.InnerText;
                     }
 
                     XmlNode xmln_type = node.SelectSingleNode("type");
@@ -313,7 +313,6 @@ namespace BeltaNex
             StringBuilder sbInfo = new StringBuilder();
             try
             {
-                string uuidsStr = string.Empty;
                 foreach(ALNOTECCheckTask task in taskList.Data)
                 {
                     // Each branch calls checkNormalRunTime again, so one task can be tested up to
@@ -321,32 +320,27 @@ namespace BeltaNex
                     // minute, are skipped with no log entry.
                     if (checkNormalRunTime(task.checkTime) && "TERMINAL_CHECKSERVICE".Equals(task.taskType))
                     {
-                        uuidsStr = CheckService(task);
-                        sbInfo.AppendLine(uuidsStr);
+                        sbInfo.AppendLine(CheckService(task));
 
                     }
                     else if (checkNormalRunTime(task.checkTime) && "TERMINAL_CHECKPROCESS".Equals(task.taskType))
                     {
-                        uuidsStr = CheckProcess(task);
-                        sbInfo.AppendLine(uuidsStr);
+                        sbInfo.AppendLine(CheckProcess(task));
 
                     }
                     else if (checkNormalRunTime(task.checkTime) && "TERMINAL_CHECKFILE".Equals(task.taskType))
                     {
-                        uuidsStr = CheckFiles(task);
-                        sbInfo.AppendLine(uuidsStr);
+                        sbInfo.AppendLine(CheckFiles(task));
 
                     }
                     else if (checkNormalRunTime(task.checkTime) && "TERMINAL_CHECKDB".Equals(task.taskType))
                     {
-                        uuidsStr = CheckDataBase(task);
-                        sbInfo.AppendLine(uuidsStr);
+                        sbInfo.AppendLine(CheckDataBase(task));
 
                     }
                     else if (checkNormalRunTime(task.checkTime) && "TERMINAL_CHECKINK".Equals(task.taskType))
                     {
-                        uuidsStr = CheckColorInk(task);
-                        sbInfo.AppendLine(uuidsStr);
+                        sbInfo.AppendLine(CheckColorInk(task));
 
                     }
                     else if (checkNormalRunTime(task.checkTime) && "TERMINAL_CHECKSOFTWARE".Equals(task.taskType))
@@ -850,7 +844,7 @@ namespace BeltaNex
         {
             string szMethodName = "GetRetailStoreID";
             tpLog.WriteFunctionEnter(this, szMethodName, "");
-            List<string> strAssetids = new List<string>();
+            List<string> retailStoreIDs = new List<string>();
             try
             {
                 // Every row of RetailStore is loaded, and only lRetailStoreID is used. A failed
@@ -862,10 +856,10 @@ namespace BeltaNex
 
                     foreach(DataRow item in dt.Rows)
                     {
-                        strAssetids.Add(item["lRetailStoreID"].ToString());
+                        retailStoreIDs.Add(item["lRetailStoreID"].ToString());
                     }
                 }
-                tpLog.WriteLogWarning(this, szMethodName, "------成功获取门店号，且门店个数为： " + strAssetids.Count());
+                tpLog.WriteLogWarning(this, szMethodName, "------成功获取门店号，且门店个数为： " + retailStoreIDs.Count());
 
             }
             catch(Exception ex)
@@ -873,7 +867,7 @@ namespace BeltaNex
                 tpLog.WriteLogError(this, szMethodName, ex.Message);
             }
             tpLog.WriteFunctionExit(this, szMethodName, 0, "");
-            return strAssetids;
+            return retailStoreIDs;
         }
 
         #endregion
@@ -924,18 +918,18 @@ namespace BeltaNex
                         {
                             string color = string.Empty;
                             int count = 0;
-                            XmlNode node1 = node.SelectSingleNode("dd:MarkerColor", nsmgr);
-                            XmlNode node2 = node.SelectSingleNode("dd:EstimatedPagesRemaining", nsmgr);
+                            XmlNode xmln_markerColor = node.SelectSingleNode("dd:MarkerColor", nsmgr);
+                            XmlNode xmln_pagesRemaining = node.SelectSingleNode("dd:EstimatedPagesRemaining", nsmgr);
                             // A consumable with no colour prints as an empty name, and one with no
                             // page estimate prints 0. A value that is not an integer throws, and
                             // the whole check is then logged as an error with no upload.
-                            if(node1 != null)
+                            if(xmln_markerColor != null)
                             {
-                                color = node1.InnerText;
+                                color = xmln_markerColor.InnerText;
                             }
-                            if(node2 != null)
+                            if(xmln_pagesRemaining != null)
                             {
-                                count = Convert.ToInt32(node2.InnerText);
+                                count = Convert.ToInt32(xmln_pagesRemaining.InnerText);
                             }
 
                             // The result has the form "Color:Pages; " for each cartridge, for
@@ -1117,7 +1111,7 @@ namespace BeltaNex
             string strResMsg = string.Empty;
             try
             {
-                IEnumerable<ALNOTECCheckTask> taskList = null;
+                IEnumerable<ALNOTECCheckTask> softwareList = null;
                 RegistryKey regkey = null;
 
                 string x86 = "Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall";
@@ -1140,18 +1134,18 @@ namespace BeltaNex
 
                     // Union compares object references, and every entry is a new object, so
                     // entries that appear under both keys are kept twice.
-                    taskList = list1.Union(list2);
+                    softwareList = list1.Union(list2);
                 }
                 else
                 {
                     regkey = Registry.LocalMachine.OpenSubKey(x86);
-                    taskList = GetSoftwareInfo(regkey);
+                    softwareList = GetSoftwareInfo(regkey);
                 }
 
                 // Each entry overwrites task.result and task.uuid and is uploaded separately.
                 // strResMsg ends up holding only the last entry, or stays empty when nothing was
                 // found.
-                foreach(ALNOTECCheckTask taskitem in taskList)
+                foreach(ALNOTECCheckTask taskitem in softwareList)
                 {
                     if(taskitem.uuid != null)
                     {
@@ -1582,8 +1576,8 @@ namespace BeltaNex
                 // The recipients are split on commas only. Spaces around an address stay in place,
                 // and an empty entry makes MailAddress throw, so the mail is not sent.
                 string[] EmailTo = Defines.EmailReceiveAddress(tpAppConfig).Split(',');
-                string EamilSubject = "每日例检--" + DateTime.Now.ToString("yyyy年MM月dd日HH时mm分");
-                SendEmail(EmailHost, EmailPort, EmailuserAddress, EmailTo, EamilSubject, info, "");
+                string EmailSubject = "每日例检--" + DateTime.Now.ToString("yyyy年MM月dd日HH时mm分");
+                SendEmail(EmailHost, EmailPort, EmailuserAddress, EmailTo, EmailSubject, info, "");
             }
             catch(Exception ex)
             {
@@ -1592,8 +1586,8 @@ namespace BeltaNex
             tpLog.WriteFunctionExit(this, szMethodName, 0, "");
         }
 
-        private void SendEmail(string EmailHost, int EmailPort, string EmailuserAddress, string[] EmailTo, string EamilSubject,
-            string EmailBody, string EamilAttachmentsPath = "")
+        private void SendEmail(string EmailHost, int EmailPort, string EmailuserAddress, string[] EmailTo, string EmailSubject,
+            string EmailBody, string EmailAttachmentsPath = "")
         {
             string szMethodName = "SendEmail";
             tpLog.WriteFunctionEnter(this, szMethodName, "");
@@ -1605,33 +1599,33 @@ namespace BeltaNex
                 client.EnableSsl = false;
                 client.DeliveryMethod = SmtpDeliveryMethod.Network;    //邮件发送方式
 
-                using MailMessage maillMessage = new MailMessage();
-                maillMessage.From = new MailAddress(EmailuserAddress);
+                using MailMessage mailMessage = new MailMessage();
+                mailMessage.From = new MailAddress(EmailuserAddress);
                 for(int i = 0; i < EmailTo.Length; i++)
                 {
-                    maillMessage.To.Add(new MailAddress(EmailTo[i]));
+                    mailMessage.To.Add(new MailAddress(EmailTo[i]));
                 }
-                maillMessage.Subject = EamilSubject;
-                maillMessage.SubjectEncoding = Encoding.UTF8;
+                mailMessage.Subject = EmailSubject;
+                mailMessage.SubjectEncoding = Encoding.UTF8;
 
                 // The first IPv4 address is used. A host with no IPv4 address throws here, and the
                 // mail is not sent.
                 List<string> ip_addresses = GetLocalIpAddress("InterNetwork");
-                maillMessage.Body = "本次检查服务器IP地址：" + ip_addresses[0].ToString() + "\r\n" + EmailBody;
-                maillMessage.BodyEncoding = Encoding.UTF8;
+                mailMessage.Body = "本次检查服务器IP地址：" + ip_addresses[0].ToString() + "\r\n" + EmailBody;
+                mailMessage.BodyEncoding = Encoding.UTF8;
 
-                maillMessage.Priority = MailPriority.High;
+                mailMessage.Priority = MailPriority.High;
 
-                if(!String.IsNullOrEmpty(EamilAttachmentsPath))
+                if(!String.IsNullOrEmpty(EmailAttachmentsPath))
                 {
-                    maillMessage.Attachments.Add(new Attachment(EamilAttachmentsPath));
+                    mailMessage.Attachments.Add(new Attachment(EmailAttachmentsPath));
                 }
 
                 tpLog.WriteLogInfo(this, szMethodName, "准备发送邮件：");
-                client.Send(maillMessage);
+                client.Send(mailMessage);
                 // EmailTo.ToArray() is formatted as the array's type name, not as the list of
                 // addresses.
-                tpLog.WriteLogWarning(this, szMethodName, string.Format("邮件信息已发送,邮件主题：\"{0}\"，邮件内容：{1}，收件人信息：{2}", maillMessage.Subject, maillMessage.Body, EmailTo.ToArray()));
+                tpLog.WriteLogWarning(this, szMethodName, string.Format("邮件信息已发送,邮件主题：\"{0}\"，邮件内容：{1}，收件人信息：{2}", mailMessage.Subject, mailMessage.Body, EmailTo.ToArray()));
             }
             catch(Exception ex)
             {

@@ -94,14 +94,11 @@ namespace TaldeTix
             return serviceAddress;
         }
 
-        /// <summary>
-        /// Reads the report key setting; the local is named serviceAddress but holds the key.
-        /// </summary>
         public static string WebServiceKey(TPApplConfig tpAppConfig)
         {
-            string serviceAddress = string.Empty;
-            tpAppConfig.GetUniqueParameterByXPath<string>(WebService_Key, ref serviceAddress);
-            return serviceAddress;
+            string serviceKey = string.Empty;
+            tpAppConfig.GetUniqueParameterByXPath<string>(WebService_Key, ref serviceKey);
+            return serviceKey;
         }
 
         public static string APPKey(TPApplConfig tpAppConfig)
