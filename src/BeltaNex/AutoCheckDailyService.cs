@@ -396,7 +396,7 @@ namespace BeltaNex
             }
             catch(Exception ex)
             {
-                tpLog.WriteLogDebug(this, szMethodName, ex.Message.ToString());
+                tpLog.WriteLogDebug(this, szMethodName, ex.Message);
                 return false;
             }
         }
@@ -935,7 +935,7 @@ namespace BeltaNex
                             // The result has the form "Color:Pages; " for each cartridge, for
                             // example "Black:350; Cyan:120; ". It is empty if the body was empty
                             // or had no consumables, and that empty result is still uploaded.
-                            strbResult = strbResult.AppendFormat("{0}:{1}; ", color, count);
+                            strbResult.AppendFormat("{0}:{1}; ", color, count);
                         }
 
                     }
@@ -1323,7 +1323,7 @@ namespace BeltaNex
                             FileVersionInfo myFileVersion = FileVersionInfo.GetVersionInfo(path + "bin\\" + DllName);
                             DllVersion = myFileVersion.FileVersion;
 
-                            retlist.Add(new ALNOTECCheckTask() { result = string.Format("DllName:{0},LastUpdateTime:{1},Version:{2}", DllName.ToString(), lastUpdateTime.ToString("yyyyMMdd"), DllVersion.ToString()), uuid = DllName.ToString() });
+                            retlist.Add(new ALNOTECCheckTask() { result = string.Format("DllName:{0},LastUpdateTime:{1},Version:{2}", DllName, lastUpdateTime.ToString("yyyyMMdd"), DllVersion.ToString()), uuid = DllName });
                         }
                     }
                 }
@@ -1512,11 +1512,9 @@ namespace BeltaNex
 
                 tpLog.WriteLogWarning(this, szMethodName, "上传IMS数据：" + json);
 
-                string hostName = csWSAttr.HostName;
-
                 // The response text is logged only; a failed post does not change the task or stop
                 // later tasks.
-                InvokeWebService(hostName, json);
+                InvokeWebService(csWSAttr.HostName, json);
 
             }
             catch(Exception ex)
@@ -1558,7 +1556,7 @@ namespace BeltaNex
             }
             catch(Exception ex)
             {
-                tpLog.WriteLogError(this, szMethodName, ex.Message.ToString());
+                tpLog.WriteLogError(this, szMethodName, ex.Message);
                 result = string.Empty;
             }
             return result;
@@ -1611,7 +1609,7 @@ namespace BeltaNex
                 // The first IPv4 address is used. A host with no IPv4 address throws here, and the
                 // mail is not sent.
                 List<string> ip_addresses = GetLocalIpAddress("InterNetwork");
-                mailMessage.Body = "本次检查服务器IP地址：" + ip_addresses[0].ToString() + "\r\n" + EmailBody;
+                mailMessage.Body = "本次检查服务器IP地址：" + ip_addresses[0] + "\r\n" + EmailBody;
                 mailMessage.BodyEncoding = Encoding.UTF8;
 
                 mailMessage.Priority = MailPriority.High;
